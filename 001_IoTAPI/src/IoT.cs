@@ -9,7 +9,11 @@ namespace IoT_API
 {
     public class IoT
     {
-       
+        /// <summary>
+        /// Base address every request is sent to; point it at another server to use that one.
+        /// </summary>
+        public static string BaseAddress = "https://api2.arduino.cc";
+
         public class Credentials
         {
             public string client_id;
@@ -97,7 +101,7 @@ namespace IoT_API
             {
                 using (HttpClient httpClient = new HttpClient())
                 {
-                    string url = "https://api2.arduino.cc/iot/v1/clients/token";
+                    string url = $"{BaseAddress}/iot/v1/clients/token";
                     var content = new FormUrlEncodedContent(new[]
                     {
                         new KeyValuePair<string, string>("grant_type", "client_credentials"),
@@ -160,7 +164,7 @@ namespace IoT_API
                     httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
 
                     // Arduino IoT Cloud API endpoint for getting things
-                    string url = $"https://api2.arduino.cc/iot/v2/things";
+                    string url = $"{BaseAddress}/iot/v2/things";
 
                     // Remove before Add keeps a single X-Organization value; Add throws nothing on
                     // a fresh client, but this makes the step safe if the header set is reused.
@@ -217,7 +221,7 @@ namespace IoT_API
                     httpClient.DefaultRequestHeaders.Add("X-Organization", credentials.organization_id);
 
                     // Arduino IoT Cloud API endpoint for getting variables of a thing
-                    string url = $"https://api2.arduino.cc/iot/v2/things/{thing_id}/properties";
+                    string url = $"{BaseAddress}/iot/v2/things/{thing_id}/properties";
 
                     var response = await httpClient.GetAsync(url);
 
@@ -269,7 +273,7 @@ namespace IoT_API
                     httpClient.DefaultRequestHeaders.Add("X-Organization", credentials.organization_id);
 
                     // Arduino IoT Cloud API endpoint for getting data of a variable
-                    string url = $"https://api2.arduino.cc/iot/v2/things/{thing_id}/properties/{variables_id}/timeseries?from={startTime}&to={endTime}";
+                    string url = $"{BaseAddress}/iot/v2/things/{thing_id}/properties/{variables_id}/timeseries?from={startTime}&to={endTime}";
 
                     var response = await httpClient.GetAsync(url);
 
@@ -377,7 +381,7 @@ namespace IoT_API
                 using (HttpClient httpClient = new HttpClient())
                 {
                     // Arduino IoT Cloud API endpoint for creating a property
-                    string url = $"https://api2.arduino.cc/iot/v2/things/{thing_id}/properties";
+                    string url = $"{BaseAddress}/iot/v2/things/{thing_id}/properties";
 
                     // Prepare the request body
                     var requestBody = new
