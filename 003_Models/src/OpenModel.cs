@@ -6,7 +6,6 @@ using IfcBIMmodel;
 
 using Xbim.Ifc;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Data;
 
 namespace Models
 {

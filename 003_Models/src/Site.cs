@@ -8,7 +8,6 @@ using IfcBIMmodel;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 
-using Xbim.Common;
 using Xbim.Ifc;
 using Xbim.Ifc4x3.GeometricConstraintResource;
 using Xbim.Ifc4x3.GeometryResource;
