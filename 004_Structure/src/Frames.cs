@@ -522,7 +522,7 @@ namespace Structure
         }
 
         // Nodes to the created ifc file
-        private static (Xbim.Ifc4.StructuralAnalysisDomain.IfcStructuralPointConnection, Xbim.Ifc4.TopologyResource.IfcVertexPoint)
+        public static (Xbim.Ifc4.StructuralAnalysisDomain.IfcStructuralPointConnection, Xbim.Ifc4.TopologyResource.IfcVertexPoint)
        CreateNode(ifc.IfcStore model, IfcRelAssignsToGroup relAssigns, string name, double Xd, double Yd, double Zd)
         {
             // The node name is its integer ID as text. The ID-collection code in SolveInstance
