@@ -42,10 +42,7 @@ namespace Rhino.DocObjects
 
         public Font(string familyName, FontWeight weight, FontStyle style, bool underlined, bool strikethrough)
         {
-            FamilyName = familyName;
         }
-
-        public string FamilyName { get; }
     }
 
     public class DimensionStyle
@@ -217,12 +214,10 @@ namespace Rhino.Geometry
     {
         public Cone(Plane plane, double height, double radius)
         {
-            Plane = plane;
             Height = height;
             Radius = radius;
         }
 
-        public Plane Plane { get; }
         public double Height { get; }
         public double Radius { get; }
         public bool IsValid => Height != 0 && Radius > 0;
@@ -368,10 +363,9 @@ namespace Rhino.Geometry
     public class AreaMassProperties
     {
         public Point3d Centroid { get; private set; }
-        public double Area { get; private set; }
 
         /// <summary>
-        /// Area and centroid of a planar polygon Brep, summed over a fan of triangles from its
+        /// The centroid of a planar polygon Brep, summed over a fan of triangles from its
         /// first corner.
         /// </summary>
         public static AreaMassProperties Compute(Brep brep)
@@ -388,16 +382,13 @@ namespace Rhino.Geometry
                 sum = sum + centroid * (a / 3);
                 area += a;
             }
-            return new AreaMassProperties { Area = Math.Abs(area), Centroid = new Point3d() + sum * (1 / area) };
+            return new AreaMassProperties { Centroid = new Point3d() + sum * (1 / area) };
         }
     }
 
     public class TextEntity
     {
-        public string PlainText { get; private set; }
-        public Plane Plane { get; private set; }
-
-        public static TextEntity Create(string text, Plane plane, DimensionStyle style, bool wrapped, double rectWidth, double rotationRadians) => new TextEntity { PlainText = text, Plane = plane };
+        public static TextEntity Create(string text, Plane plane, DimensionStyle style, bool wrapped, double rectWidth, double rotationRadians) => new TextEntity();
         public Brep[] CreateSurfaces(DimensionStyle dimStyle, double smallCapsScale, double spacing) => new[] { new Brep(new Point3d[0]) };
     }
 }

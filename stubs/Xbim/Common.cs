@@ -10,11 +10,6 @@ using Xbim.Ifc;
 
 namespace Xbim.Common
 {
-    public interface IPersistEntity
-    {
-        int EntityLabel { get; }
-    }
-
     public interface ITransaction : IDisposable
     {
         void Commit();
@@ -33,7 +28,7 @@ namespace Xbim.Common
     /// $, text, numbers, enumerations, entities and lists) at their schema positions; any other
     /// record keeps its text as it was read.
     /// </summary>
-    public abstract class PersistEntity : IPersistEntity
+    public abstract class PersistEntity
     {
         internal object[] Attributes;
 

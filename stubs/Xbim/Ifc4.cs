@@ -60,7 +60,6 @@ namespace Xbim.Ifc4.Kernel
     public abstract class IfcObject : IfcObjectDefinition
     {
         protected override int Arity => 5;
-        public string ObjectType { get => Get<string>(4); set => Set(4, value); }
     }
 
     public abstract class IfcProduct : IfcObject
@@ -78,7 +77,6 @@ namespace Xbim.Ifc4.Kernel
     public class IfcProject : IfcObjectDefinition
     {
         protected override int Arity => 9;
-        public string LongName { get => Get<string>(5); set => Set(5, value); }
         public ItemSet<IfcGeometricRepresentationContext> RepresentationContexts => Items<IfcGeometricRepresentationContext>(7);
     }
 
@@ -113,7 +111,6 @@ namespace Xbim.Ifc4.MaterialResource
     {
         protected override int Arity => 3;
         public string Name { get => Get<string>(0); set => Set(0, value); }
-        public string Category { get => Get<string>(2); set => Set(2, value); }
     }
 
     public class IfcMaterialProfile : PersistEntity
@@ -211,7 +208,6 @@ namespace Xbim.Ifc4.GeometricConstraintResource
     public class IfcLocalPlacement : IfcObjectPlacement
     {
         protected override int Arity => 2;
-        public IfcObjectPlacement PlacementRelTo { get => Get<IfcObjectPlacement>(0); set => Set(0, value); }
         public IfcAxis2Placement3D RelativePlacement { get => Get<IfcAxis2Placement3D>(1); set => Set(1, value); }
     }
 }
@@ -221,7 +217,6 @@ namespace Xbim.Ifc4.RepresentationResource
     public class IfcGeometricRepresentationContext : PersistEntity
     {
         protected override int Arity => 6;
-        public string ContextIdentifier { get => Get<string>(0); set => Set(0, value); }
         public string ContextType { get => Get<string>(1); set => Set(1, value); }
         public long CoordinateSpaceDimension { get => Get<long>(2); set => Set(2, value); }
         public double? Precision { get => Get<double?>(3); set => Set(3, value); }
@@ -315,7 +310,6 @@ namespace Xbim.Ifc4.StructuralLoadResource
 {
     public abstract class IfcStructuralLoad : PersistEntity
     {
-        public string Name { get => Get<string>(0); set => Set(0, value); }
     }
 
     public class IfcStructuralLoadLinearForce : IfcStructuralLoad

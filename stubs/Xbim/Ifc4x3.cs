@@ -61,7 +61,6 @@ namespace Xbim.Ifc4x3.ProductExtension
     public abstract class IfcSpatialStructureElement : Ifc4.Kernel.IfcProduct
     {
         protected override int Arity => 9;
-        public string LongName { get => Get<string>(7); set => Set(7, value); }
         public IfcElementCompositionEnum? CompositionType { get => Get<IfcElementCompositionEnum?>(8); set => Set(8, value); }
     }
 
