@@ -46,7 +46,7 @@ namespace Xbim.Ifc
             {
                 throw new InvalidOperationException("Entities can only be created inside a transaction");
             }
-            var entity = store.Add(new T(), store.Entities.Count == 0 ? 1 : store.Entities.Keys.Last() + 1);
+            var entity = store.Add(new T());
             if (entity is IfcRoot root)
             {
                 root.GlobalId = NewGlobalId();
@@ -86,6 +86,7 @@ namespace Xbim.Ifc
         private readonly XbimEditorCredentials editor;
         private readonly string schema;
         private PersistEntity ownerHistory;
+        private int lastLabel;
 
         private IfcStore(XbimEditorCredentials editor, string schema)
         {
@@ -116,12 +117,11 @@ namespace Xbim.Ifc
 
             // Each record: #label=NAME(attributes);
             var reader = new StepReader(text, data + 5);
-            while (reader.NextRecord(out int label, out string name, out int start, out int end))
+            while (reader.NextRecord(out int label, out string name, out List<object> values, out int start, out int end))
             {
                 if (types.TryGetValue(name, out Type type))
                 {
                     var entity = (PersistEntity)Activator.CreateInstance(type);
-                    var values = (List<object>)new StepReader(text, start).Value();
                     for (int i = 0; i < values.Count && i < entity.Attributes.Length; i++)
                     {
                         entity.Attributes[i] = values[i];
@@ -183,8 +183,15 @@ namespace Xbim.Ifc
         {
         }
 
+        // A new entity takes the label after the highest one
+        internal T Add<T>(T entity) where T : PersistEntity
+        {
+            return Add(entity, lastLabel + 1);
+        }
+
         internal T Add<T>(T entity, int label) where T : PersistEntity
         {
+            lastLabel = Math.Max(lastLabel, label);
             entity.EntityLabel = label;
             entity.Store = this;
             Entities[label] = entity;
@@ -207,7 +214,7 @@ namespace Xbim.Ifc
         private PersistEntity Generic(string name, params object[] attributes)
         {
             var entity = new GenericEntity { Name = name, Attributes = attributes };
-            return Add(entity, Entities.Keys.Last() + 1);
+            return Add(entity);
         }
 
         /// <summary>
@@ -291,12 +298,13 @@ namespace Xbim.Ifc
         }
 
         /// <summary>
-        /// Finds the next "#label=NAME(...);" and gives the span of its attribute list.
+        /// Reads the next "#label=NAME(...);" and gives its attribute values and their span.
         /// </summary>
-        internal bool NextRecord(out int label, out string name, out int start, out int end)
+        internal bool NextRecord(out int label, out string name, out List<object> values, out int start, out int end)
         {
             label = 0;
             name = null;
+            values = null;
             start = end = 0;
             SkipBlank();
             if (position >= text.Length || text[position] != '#')
@@ -311,7 +319,7 @@ namespace Xbim.Ifc
             name = Word().ToUpperInvariant();
             SkipBlank();
             start = position;
-            Value();
+            values = (List<object>)Value();
             end = position;
             SkipBlank();
             position++;
