@@ -82,8 +82,8 @@ namespace Friends
             var editorInfo = new XbimEditorCredentials
             {
                 ApplicationDevelopersName = "Alex Example",
-                ApplicationFullName = "MatchFEM",
-                ApplicationIdentifier = "MatchFEM",
+                ApplicationFullName = Category,
+                ApplicationIdentifier = Category,
                 ApplicationVersion = "1.0",
                 EditorsFamilyName = editorVal[1].Trim(),
                 EditorsGivenName = editorVal[0].Trim(),
