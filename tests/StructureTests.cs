@@ -66,13 +66,14 @@ namespace Tests
                 Assert.Equal(("S355", "IPE200"), (usage.ForProfileSet.MaterialProfiles[0].Material.Name, usage.ForProfileSet.MaterialProfiles[0].Profile.ProfileName));
             }
 
-            // A second run reuses the node at a shared end and numbers new ones after the highest
-            var more = Host.Solve(new Frames(), model, new[] { new Line(new Point3d(4, 0, 3), new Point3d(8, 0, 3)) }, "S355", "IPE200", "PIN_JOINED_MEMBER");
-            Assert.Equal(new[] { "3", "5" }, more.Outputs<string>(1));
+            // A second run reuses the node at a shared end and numbers new ones after the highest,
+            // and adds no member on a line that already holds one
+            var more = Host.Solve(new Frames(), model, new[] { new Line(Portal[2].To, Portal[2].From), new Line(new Point3d(4, 0, 3), new Point3d(8, 0, 3)) }, "S355", "IPE200", "PIN_JOINED_MEMBER");
+            Assert.Equal(new[] { "4", "3", "5" }, more.Outputs<string>(1));
             Assert.Equal(new[] { "4" }, more.Outputs<string>(3));
             using (var store = IfcStore.Open(model.Path))
             {
-                Assert.Equal(5, store.Instances.OfType<IfcStructuralPointConnection>().Count());
+                Assert.Equal((5, 4), (store.Instances.OfType<IfcStructuralPointConnection>().Count(), store.Instances.OfType<IfcStructuralCurveMember>().Count()));
                 var added = store.Instances.FirstOrDefault<IfcStructuralCurveMember>(m => m.Name == "4");
                 Assert.Equal((IfcStructuralCurveMemberTypeEnum.PIN_JOINED_MEMBER, "3", "5"), (added.PredefinedType, EndNodes(added)[0], EndNodes(added)[1]));
             }

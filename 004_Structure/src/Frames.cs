@@ -416,18 +416,20 @@ namespace Structure
                         double endY = Math.Round(end.Y, 3);
                         double endZ = Math.Round(end.Z, 3);
 
-
+                        // A line that already holds a member in the file gets no second one
+                        string lineKey = CreateLineKey(startX, startY, startZ, endX, endY, endZ);
+                        if (existingFrameLineKeys.Contains(lineKey))
+                        {
+                            continue;
+                        }
 
                         // Create new element
-                        string name = (ID1 + i + 1).ToString();
+                        string name = (ID1 + frameLableList.Count + 1).ToString();
                         var element_new = CreateElement(model, relAssigns, name, startX, startY, startZ, endX, endY, endZ, vertex_X, vertex_Y, vertex_Z, vertexIfc, nodIfc, Material, CrossSection, Type);
                         frameLableList.Add(element_new.Name);
                         frameOutput.Add(elementsInput[i]);
 
                         // Add to existing lines key set
-                        string lineKey = CreateLineKey(startX, startY, startZ, endX, endY, endZ);
-                        // This records the new member's key alongside the keys of members already
-                        // in the file. Members are not skipped when their key is already present.
                         existingFrameLineKeys.Add(lineKey);
 
                     }
