@@ -69,7 +69,7 @@ namespace Tests
             Assert.Equal("", site.Errors());
             Assert.Equal(model.Path, ((IfcBIM)site.Output(0)).Path);
             Assert.Contains("'Riverside','Bridge site',$,#", Host.Data(model.Path));
-            Assert.Contains(",.ELEMENT.,(41,53,30,0),(-87,35,40,0),180.,$,$);", Host.Data(model.Path));
+            Assert.Contains(",.ELEMENT.,(41,53,30,0),(-87,-35,-40,0),180.,$,$);", Host.Data(model.Path));
             using (var store = IfcStore.Open(model.Path))
             {
                 var created = store.Instances.FirstOrDefault<IfcSite>();

@@ -93,6 +93,17 @@ namespace Models
                         return;
                     }
                 }
+
+                // The fourth part holds the decimals of the seconds, kept as millionths of a second
+                latnum[3] = (long)(latnum[3] * Math.Pow(10, 6 - latitudeTrim[3].Length));
+                // A negative angle is negative in all its parts
+                if (latitudeTrim[0].StartsWith("-"))
+                {
+                    for (int i = 1; i < 4; i++)
+                    {
+                        latnum[i] = -latnum[i];
+                    }
+                }
             }
             else
             {
@@ -122,6 +133,17 @@ namespace Models
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Longitude is not in the correct format, please read input description");
                         return;
                     }
+
+                // The fourth part holds the decimals of the seconds, kept as millionths of a second
+                lonnum[3] = (long)(lonnum[3] * Math.Pow(10, 6 - longitudeTrim[3].Length));
+                // A negative angle is negative in all its parts
+                if (longitudeTrim[0].StartsWith("-"))
+                {
+                    for (int i = 1; i < 4; i++)
+                    {
+                        lonnum[i] = -lonnum[i];
+                    }
+                }
             }
             else
             {
@@ -205,8 +227,8 @@ namespace Models
             site.CompositionType = IfcElementCompositionEnum.ELEMENT;
 
             #region Coordinates
-            // The list is taken as degrees, minutes, seconds and fraction in that order, matching
-            // the four parsed parts.
+            // The list is taken as degrees, minutes, seconds and millionths of a second in that
+            // order, matching the four parsed parts.
             site.RefLatitude = new IfcCompoundPlaneAngleMeasure(latitude);
             site.RefLongitude = new IfcCompoundPlaneAngleMeasure(longitude);
             site.RefElevation = elevation;
