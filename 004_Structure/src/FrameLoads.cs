@@ -3,7 +3,6 @@ using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Forms;
 using Xbim.Ifc4.GeometryResource;
 using System.Drawing;
 using Xbim.Ifc;

@@ -14,14 +14,7 @@ using Xbim.Ifc4.RepresentationResource;
 using Xbim.Ifc4.StructuralAnalysisDomain;
 using Xbim.Ifc4.TopologyResource;
 using Xbim.IO;
-using System.Runtime.Remoting.Messaging;
 using Rhino.DocObjects;
-using DimensionStyle = Rhino.DocObjects.DimensionStyle;
-using Curve = Rhino.Geometry.Curve;
-using Plane = Rhino.Geometry.Plane;
-using Point3d = Rhino.Geometry.Point3d;
-using Font = Rhino.DocObjects.Font;
-using System.Windows.Forms;
 using IfcBIMmodel;
 
 namespace Structure

@@ -16,7 +16,6 @@ using Xbim.Ifc4.MaterialResource;
 using Rhino.Geometry;
 using Rhino;
 using System.Drawing;
-using System.Windows.Forms;
 using Xbim.Ifc4.Interfaces;
 using Xbim.Common;
 using Rhino.DocObjects;
