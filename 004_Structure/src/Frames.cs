@@ -151,8 +151,7 @@ namespace Structure
             string filePath = ifcSA.Path;
             ifc.XbimEditorCredentials credentials = ifcSA.Credentials;
             List<string> nodeLableList = new List<string>();
-            List<Point3d> nodeOutput = new List<Point3d>();
-            List<Point3d> nodeLables = new List<Point3d>();
+            List<Point3d> nodePoints = new List<Point3d>();
             List<string> frameLableList = new List<string>();
             List<Line> frameOutput = new List<Line>();
             // The model is opened from the path held by the input. The same path is overwritten
@@ -197,8 +196,7 @@ namespace Structure
                         points.Add(end);
                     }
 
-                    IEnumerable<Point3d> cleanPointList = null;
-                    cleanPointList = points.AsEnumerable();
+                    IEnumerable<Point3d> cleanPointList = points.AsEnumerable();
                     // Ends closer than 0.001 become one point, so members that share an end share
                     // one node. pointOutput and nodesIDs are both built by enumerating this
                     // sequence in order, so index i in each refers to the same point.
@@ -213,12 +211,12 @@ namespace Structure
                     Dictionary<string, string> nodeNameToCoordinates = new Dictionary<string, string>();
 
                     // Collect IDs of exisiting nodes
-                    int ID1;
-                    int ID2;
+                    int lastID;
+                    int maxExistingNodeID;
                     if (existingNodes.Count == 0)
                     {
-                        ID1 = 0;
-                        ID2 = 0;
+                        lastID = 0;
+                        maxExistingNodeID = 0;
                     }
                     else
                     {
@@ -230,12 +228,12 @@ namespace Structure
                             // are numbered by name, not by IFC entity label.
                             existingNodeIDs.Add(int.Parse(node.Name));
                         }
-                        // ID2 stays fixed at the highest existing node number, and ID1 counts up
-                        // for new nodes. Any ID greater than ID2 therefore marks a node to create.
-                        // Example: with existing nodes 1..5, ID2 = 5 and new points get 6, 7, and
-                        // so on.
-                        ID1 = existingNodeIDs.Max();
-                        ID2 = existingNodeIDs.Max();
+                        // maxExistingNodeID stays fixed at the highest existing node number, and
+                        // lastID counts up for new nodes. Any ID greater than maxExistingNodeID
+                        // therefore marks a node to create. Example: with existing nodes 1..5,
+                        // maxExistingNodeID = 5 and new points get 6, 7, and so on.
+                        lastID = existingNodeIDs.Max();
+                        maxExistingNodeID = existingNodeIDs.Max();
 
 
                         // Add existing nodes to dictionary
@@ -317,8 +315,8 @@ namespace Structure
                         }
                         else
                         {
-                            ID1++;
-                            nodesIDs.Add(ID1);
+                            lastID++;
+                            nodesIDs.Add(lastID);
                         }
                     }
                     var pointOutput = cleanPointList.ToList();
@@ -329,7 +327,7 @@ namespace Structure
                     {
                         // A new node is created here and added to the dictionaries straight away,
                         // so later lookups by key also find it.
-                        if (nodesIDs[i] > ID2)
+                        if (nodesIDs[i] > maxExistingNodeID)
                         {
                             var nodeTuple = CreateNode(model, relAssigns, nodesIDs[i].ToString(), pointOutput[i].X, pointOutput[i].Y, pointOutput[i].Z);
                             var node = nodeTuple.Item1;
@@ -354,8 +352,8 @@ namespace Structure
                         }
                         else
                         {
-                            // This is the fallback for an ID at or below ID2 that is not in
-                            // nodesDic. The node is looked up in the file by name.
+                            // This is the fallback for an ID at or below maxExistingNodeID that is
+                            // not in nodesDic. The node is looked up in the file by name.
                             var node = model.Instances.FirstOrDefault<IfcStructuralPointConnection>(d => d.Name == nodesIDs[i].ToString());
                             nodeLableList.Add(node.Name);
                             nodIfc.Add(node);
@@ -381,7 +379,7 @@ namespace Structure
                     // Collect existing frame IDs (not including duplicates)
                     if (existingFrames.Count == 0)
                     {
-                        ID1 = 0;
+                        lastID = 0;
                     }
                     else
                     {
@@ -391,7 +389,7 @@ namespace Structure
                         {
                             existingFrameIDs.Add(int.Parse(frame.Name));
                         }
-                        ID1 = existingFrameIDs.Max();
+                        lastID = existingFrameIDs.Max();
                     }
 
                     // Loop through all input elements in list and only create new elements for unique lines
@@ -417,7 +415,7 @@ namespace Structure
                         }
 
                         // Create new element
-                        string name = (ID1 + frameLableList.Count + 1).ToString();
+                        string name = (lastID + frameLableList.Count + 1).ToString();
                         var element_new = CreateElement(model, relAssigns, name, startX, startY, startZ, endX, endY, endZ, vertex_X, vertex_Y, vertex_Z, vertexIfc, nodIfc, Material, CrossSection, Type);
                         frameLableList.Add(element_new.Name);
                         frameOutput.Add(elementsInput[i]);
@@ -430,7 +428,7 @@ namespace Structure
                     // There is one label point per node ID. This list and nodeLableList are both
                     // built by walking cleanPointList in order, so they line up for the label loop
                     // below.
-                    nodeLables = cleanPointList.ToList();
+                    nodePoints = cleanPointList.ToList();
                     // Commit transaction
                     txn.Commit();
                 }
@@ -465,7 +463,7 @@ namespace Structure
             for (int i = 0; i < nodeLableList.Count; i++)
             {
                 string nodeLabel = nodeLableList[i];
-                Point3d originalPoint = nodeLables[i];
+                Point3d originalPoint = nodePoints[i];
 
                 // Offset the label to place it above the node
                 Point3d labelPoint = new Point3d(originalPoint.X + nudgeDistance, originalPoint.Y, originalPoint.Z + nudgeDistance);
@@ -509,7 +507,7 @@ namespace Structure
             // Output elements
             DA.SetDataList(1, nodeLableList);
             // This outputs one point per node label, in the same order as the node IDs.
-            DA.SetDataList(2, nodeLables);
+            DA.SetDataList(2, nodePoints);
             DA.SetDataList(3, frameLableList);
             DA.SetDataList(4, frameOutput);
             DA.SetDataList(5, nodeLabelsList);
@@ -587,9 +585,9 @@ namespace Structure
                 if (Xj == Vx[i] && Yj == Vy[i] && Zj == Vz[i])
                 {
                     line.EdgeEnd = vertexIfc[i];
-                    var connect_start = model.Instances.New<IfcRelConnectsStructuralMember>();
-                    connect_start.RelatingStructuralMember = element;
-                    connect_start.RelatedStructuralConnection = pointConnectIfc[i];
+                    var connect_end = model.Instances.New<IfcRelConnectsStructuralMember>();
+                    connect_end.RelatingStructuralMember = element;
+                    connect_end.RelatedStructuralConnection = pointConnectIfc[i];
                 }
             }
 
