@@ -85,7 +85,7 @@ namespace Structure
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "One or more types of the elements are not a standard type, please read input description");
                 return;
             }
-            // 1. L l L Check the Breps that only have 1 surface and it is planar and make them shells
+            // Check the Breps that only have 1 surface and it is planar and make them shells
             double tolerance = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
             // All surfaces are checked before the file is opened, so a single bad brep stops the
             // whole batch.
@@ -113,8 +113,8 @@ namespace Structure
             Xbim.Ifc.XbimEditorCredentials credentials = IfcSA.Credentials;
             // Create the list of nodes names
             List<string> NodesNames = new List<string>();
-            // Create the lists for the surfacesNames Intel stores final point by point (nodes)
-            List<List<Point3d>> pointsIntel = new List<List<Point3d>>();
+            // Create the lists of each surface's corners and of all the corners (nodes)
+            List<List<Point3d>> surfacesCorners = new List<List<Point3d>>();
             List<Point3d> nodesFinalPoints = new List<Point3d>();
             List<Vector3d> Zdir = new List<Vector3d>();
             List<Vector3d> Xdir = new List<Vector3d>();
@@ -143,15 +143,15 @@ namespace Structure
                     // analysis model.
                     IfcRelAssignsToGroup relAssigns = model.Instances.FirstOrDefault<IfcRelAssignsToGroup>(d => d.RelatingGroup == analysisModel);
      
-                    // 2. L L l loop for breps: Create fundamental necessary points, vectors and groups
+                    // Loop for breps: Create fundamental necessary points, vectors and groups
                     // The final point by point list is created for the breps   (nodes)                 
                     foreach (Brep brep in surfaces)
                     {
                         // Access the face
                         BrepFace brepface = brep.Faces[0];
 
-                        // Create list for this surface points Intel
-                        List<Point3d> pointsIntelbrep = new List<Point3d>();
+                        // Create the list of this surface's corners
+                        List<Point3d> brepCorners = new List<Point3d>();
 
                         // Get the edges of the brep
                         List<Curve> sEdges = new List<Curve>();
@@ -167,12 +167,12 @@ namespace Structure
                             // Each adjacent edge adds its end point, so a face with n edges gives
                             // n corners in edge order, e.g. four corners for a quad. This order
                             // becomes the order of the shell's edge loop.
-                            pointsIntelbrep.Add(curve.PointAtEnd); 
+                            brepCorners.Add(curve.PointAtEnd); 
                             nodesFinalPoints.Add(curve.PointAtEnd);
                         }
 
-                        // Add the points Intel to the list
-                        pointsIntel.Add(pointsIntelbrep);
+                        // Add this surface's corners to the list
+                        surfacesCorners.Add(brepCorners);
                     
                         
                         // Get the normal of the surface to get the local axis of the beam
@@ -182,7 +182,7 @@ namespace Structure
                         {
                             brepface.TryGetPlane(out Plane normalPlane);
                             // Get the centroid of the surface
-                            centroids.Add(AreaMassProperties.Compute(surfaces[pointsIntel.Count - 1]).Centroid);
+                            centroids.Add(AreaMassProperties.Compute(surfaces[surfacesCorners.Count - 1]).Centroid);
                             // Get the directions of the plane X and Z
                             Zdir.Add(normalPlane.ZAxis);
                             Xdir.Add(normalPlane.XAxis);
@@ -194,8 +194,7 @@ namespace Structure
                         }
                         
                     }
-                    // 3. L l l
-                    ////// Nodes generation
+                    // Nodes generation
                     
                     
                     // Remove duplicate points
@@ -219,13 +218,13 @@ namespace Structure
                         // Node names must all parse as integers, or int.Parse throws here. New
                         // nodes continue numbering from the highest existing name, e.g. existing
                         // names 1, 2 and 7 give new nodes 8, 9 and so on.
-                        maxNodeName = pointsIfcExisting.Select(p => int.Parse(p.Name)).ToList().Max();
-                        foreach (IfcStructuralPointConnection iIC in pointsIfcExisting)
+                        maxNodeName = pointsIfcExisting.Select(p => int.Parse(p.Name)).Max();
+                        foreach (IfcStructuralPointConnection existingNode in pointsIfcExisting)
                         {
                             // This reads the layout CreateNode writes: the first representation's
                             // first item is an IfcVertexPoint holding an IfcCartesianPoint. Nodes
                             // built any other way would not fit it.
-                            IfcCartesianPoint pointpt = (iIC.Representation.Representations[0].Items[0] as IfcVertexPoint).VertexGeometry as IfcCartesianPoint;
+                            IfcCartesianPoint pointpt = (existingNode.Representation.Representations[0].Items[0] as IfcVertexPoint).VertexGeometry as IfcCartesianPoint;
                             // Round coordinates to avoid floating point issues
                             double roundedX = Math.Round(pointpt.X, 3);
                             double roundedY = Math.Round(pointpt.Y, 3);
@@ -237,7 +236,7 @@ namespace Structure
                             // kept and later ones are never reused.
                             if (!pointsIfcDict.ContainsKey(keyp))
                             {
-                                pointsIfcDict[keyp] = iIC;
+                                pointsIfcDict[keyp] = existingNode;
                             }
                         }
                     }
@@ -276,20 +275,13 @@ namespace Structure
                             pointsIfcDict[key] = structuralPointCreate; // update the dict
                         }
                     }
-                    // Save the graphic IDs
-                    List<string> nodesNames = new List<string>();
-                    foreach (IfcStructuralPointConnection lIN in lastIfcNodes)
-                    {
-                        nodesNames.Add(lIN.Name);
-                    }
-                    // 4. L L L
-                    ////// Shells generation
+                    // Shells generation
                     
-                    // 4.1 Get the nodes as points and start the point wrt the surfaces
+                    // Get the nodes as points and start the point wrt the surfaces
                     List<List<double>> pointsFinal_array = new List<List<double>>();
-                    foreach (IfcStructuralPointConnection lIN in lastIfcNodes)
+                    foreach (IfcStructuralPointConnection lastIfcNode in lastIfcNodes)
                     {
-                        var pointpt = (lIN.Representation.Representations[0].Items[0] as IfcVertexPoint).VertexGeometry as IfcCartesianPoint;    
+                        var pointpt = (lastIfcNode.Representation.Representations[0].Items[0] as IfcVertexPoint).VertexGeometry as IfcCartesianPoint;    
                         pointsFinal_array.Add(new List<double> { pointpt.X, pointpt.Y, pointpt.Z });
                     }
                    
@@ -298,13 +290,11 @@ namespace Structure
                     // This tolerance is wider than the 0.001 cull and the 3-decimal rounding, so a
                     // corner still matches the node it was merged into.
                     double t = 0.002; // Comparison threshold due to floating point approximation
-                    // 4.2 
-                    for (int i = 0; i < pointsIntel.Count; i++) // Count the lists that represent each surface (list for point connections)
+                    for (int i = 0; i < surfacesCorners.Count; i++) // Count the lists that represent each surface (list for point connections)
                     {
                         IfcPointsGroups.Add(new List<IfcStructuralPointConnection>());
                         surfacesGroupsIDs.Add(new List<int>());
-                        // 4.2.1
-                        for (int j = 0; j < pointsIntel[i].Count; j++)  // Count the points of that group (For each point in the surface) find the point equals
+                        for (int j = 0; j < surfacesCorners[i].Count; j++)  // Count the points of that group (For each point in the surface) find the point equals
                         {
                             int k = 0;
                             // The loop does not stop at the first match. Every node within t on
@@ -313,14 +303,14 @@ namespace Structure
                             while (k < pointsFinal_array.Count)  // list for nodes 
                             {
                                 // Compare that the point j of the surface is equal to thr point k of the nodes
-                                if (Math.Abs(pointsIntel[i][j].X - pointsFinal_array[k][0]) <= t) 
+                                if (Math.Abs(surfacesCorners[i][j].X - pointsFinal_array[k][0]) <= t) 
                                 {
-                                    if (Math.Abs(pointsIntel[i][j].Y - pointsFinal_array[k][1]) <= t) 
+                                    if (Math.Abs(surfacesCorners[i][j].Y - pointsFinal_array[k][1]) <= t) 
                                     {
-                                        if (Math.Abs(pointsIntel[i][j].Z - pointsFinal_array[k][2]) <= t) 
+                                        if (Math.Abs(surfacesCorners[i][j].Z - pointsFinal_array[k][2]) <= t) 
                                         {
                                             // Get the corresponding node from the model
-                                            IfcStructuralPointConnection modelpoint = model.Instances.FirstOrDefault<IfcStructuralPointConnection>(d => d.Name == nodesNames[k]);
+                                            IfcStructuralPointConnection modelpoint = model.Instances.FirstOrDefault<IfcStructuralPointConnection>(d => d.Name == NodesNames[k]);
                                             // Add it to the list for proucts (IfcBeams)
                                             IfcPointsGroups[i].Add(modelpoint);
                                             // Shell node groups hold names as integers for the
@@ -334,7 +324,7 @@ namespace Structure
                         }
                     } 
                     
-                    // 4.4 Create the shells groups and their properties in the IFC model
+                    // Create the shells groups and their properties in the IFC model
                     // Must identify existing shells
                     IEnumerable<IfcStructuralSurfaceMember> existingSM = model.Instances.OfType<IfcStructuralSurfaceMember>();
                     int maxSName;
@@ -393,7 +383,7 @@ namespace Structure
             }
 
             // Dynamic legend
-            // 1. Node Labels
+            // Node labels
             DimensionStyle style = new DimensionStyle();
             style.Font = new Rhino.DocObjects.Font("NodeLabels", Rhino.DocObjects.Font.FontWeight.Normal, Rhino.DocObjects.Font.FontStyle.Upright, false, false);
             style.TextHeight = 0.1;
@@ -416,7 +406,7 @@ namespace Structure
                 nodesLabels.AddRange(breps);
             }
 
-            // 2. Surface Danels
+            // Surface labels
             List<Brep> surfacesLabels = new List<Brep>();
             for (int i = 0; i < surfacesNames.Count; i++)
             {
