@@ -90,7 +90,7 @@ namespace Models
             else
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Editor info is not in the correct format, please read input description");
-                return; ;
+                return;
             }
 
             #endregion

@@ -50,7 +50,7 @@ namespace Models
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            // 00: Set input variables by value
+            // Set input variables by value
             IfcBIM model = null;
             string name = "SiteName";
             string description = "SiteDescription";

@@ -64,7 +64,7 @@ namespace Structure
             // This returns before any data is read when input 0 does not hold a single item.
             if (!GHInputUtils.CheckSingleItemInput(this, 0, "IfcSA")) return;
 
-            // 1. DATA RETRIEVAL
+            // DATA RETRIEVAL
             IfcSA ifcSAmodel = null;
             string loadName = null;
             string loadType = null, loadDir = null;
@@ -86,7 +86,7 @@ namespace Structure
             if (!DA.GetDataList(8, W2)) return;
             if (!DA.GetData(9, ref displayScale)) return;
 
-            // 2. INPUT VALIDATIONS
+            // INPUT VALIDATIONS
             // Validate Load Type
             var validLoadTypes = new List<string> { "DEAD", "DEAD+SW", "LIVE", "WIND", "SNOW", "PRESTRESSING", "EARTHQUAKE" };
             // The checks are case-sensitive exact matches, so "dead" or "fz" is rejected.
@@ -143,7 +143,7 @@ namespace Structure
                 return;
             }
 
-            // 3. EXECUTION
+            // EXECUTION
             string filePath = ifcSAmodel.Path;
             var credentials = ifcSAmodel.Credentials;
 
@@ -156,7 +156,7 @@ namespace Structure
             using (var model = IfcStore.Open(filePath, credentials))
             {
                 // Check if all specified frames exist
-                var frameDict = model.Instances.OfType<IfcStructuralCurveMember>().ToDictionary(f => int.Parse((string)f.Name), f => f);
+                var frameDict = model.Instances.OfType<IfcStructuralCurveMember>().ToDictionary(f => int.Parse(f.Name), f => f);
                 // Except compares as sets, so a missing ID that is listed twice is reported only
                 // once.
                 var missingFrames = frameIDs.Except(frameDict.Keys).ToList();
@@ -375,7 +375,7 @@ namespace Structure
                 case "MX":
                 case "MY":
                 case "MZ":
-                    // Path 2: Draw circular arc for moments
+                    // Draw circular arcs for moments
                     return DrawFrameMomentVisuals(frameStart, frameEnd, relStart, relEnd, valStart, valEnd, loadDir, scale);
 
                 default:
